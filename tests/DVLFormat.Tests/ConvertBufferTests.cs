@@ -125,7 +125,7 @@ namespace DVLFormat.Tests
         public void ConvertPD0ToPD4_ShortLeaderThrows()
         {
             Assert.Throws<ArgumentException>(() =>
-                ConvertBuffer.ConvertPD0ToPD4(Ensemble(new byte[20], VariableLeader())));
+                ConvertBuffer.ConvertPD0ToPD4(Ensemble(new byte[20], VariableLeader())));    /* 20-byte fixed leader (ID 0) */
         }
 
         [Fact]
