@@ -118,7 +118,7 @@ namespace DVLFormat
                         CopySignedValueToBuffer(bottomTrack.RefLayerVel_B4, ref outBuffer, 28, 2);
                         CopyUnsignedValueToBuffer(bottomTrack.RefWaterLayerNear, ref outBuffer, 30, 2);
                         CopyUnsignedValueToBuffer(bottomTrack.RefWaterLayerFar, ref outBuffer, 32, 2);
-                        byte QualityDegraded = ((bottomTrack.RefLayerVel_B1 > 0) && (bottomTrack.RefLayerVel_B2 > 0) && (bottomTrack.RefLayerVel_B3 > 0) && (bottomTrack.RefLayerVel_B4 > 0))?(byte)0x00:(byte)0x01;
+                        byte QualityDegraded = ((bottomTrack.RefLayerVel_B1 != Int16.MinValue) && (bottomTrack.RefLayerVel_B2 != Int16.MinValue) && (bottomTrack.RefLayerVel_B3 != Int16.MinValue) && (bottomTrack.RefLayerVel_B4 != Int16.MinValue))?(byte)0x00:(byte)0x01;
                         outBuffer[34] = (Convert.ToByte(((bottomTrack.Correlation_B4 < bottomTrack.CorrelationMin ? 1 : 0) << 3) |
                                                         ((bottomTrack.Correlation_B3 < bottomTrack.CorrelationMin ? 1 : 0) << 2) |
                                                         ((bottomTrack.Correlation_B2 < bottomTrack.CorrelationMin ? 1 : 0) << 1) |

@@ -65,6 +65,7 @@ namespace DVLFormat.Tests
                 b[36 + beam] = 80;
                 Put(b, 50 + 2 * beam, 10 * (beam + 1));
             }
+            Put(b, 52, -20);            /* negative reference velocity is valid */
             Put(b, 24, 100); Put(b, 26, -200); Put(b, 28, 300); Put(b, 30, -4);
             Put(b, 46, 320); Put(b, 48, 800);
             return b;
@@ -81,14 +82,14 @@ namespace DVLFormat.Tests
                 0x64, 0x00, 0x38, 0xFF, 0x2C, 0x01, 0xFC, 0xFF,
                 0xE8, 0x03, 0xE9, 0x03, 0xEA, 0x03, 0xEB, 0x03,
                 0x00,
-                0x0A, 0x00, 0x14, 0x00, 0x1E, 0x00, 0x28, 0x00,
+                0x0A, 0x00, 0xEC, 0xFF, 0x1E, 0x00, 0x28, 0x00,
                 0x40, 0x01, 0x20, 0x03,
                 0x00,
                 0x0C, 0x22, 0x38, 0x4E,
                 0x02, 0x01,
                 0xDC, 0x05,
                 0x6A, 0xFF,
-                0x5E, 0x0D };
+                0x35, 0x0F };
             Assert.Equal(expected, pd4);
         }
 
@@ -111,7 +112,7 @@ namespace DVLFormat.Tests
             byte[] bottomTrack = BottomTrack();
             bottomTrack[32] = 10;           /* beam 1 correlation below min */
             bottomTrack[39] = 5;            /* beam 4 amplitude below min */
-            Put(bottomTrack, 54, 0);        /* beam 3 reference velocity not above 0 */
+            Put(bottomTrack, 54, 0x8000);   /* beam 3 reference velocity bad */
             bottomTrack[78] = 1;            /* beam 2 range MSB */
 
             byte[] pd4 = ConvertBuffer.ConvertPD0ToPD4(Ensemble(FixedLeader(), bottomTrack));
