@@ -30,18 +30,18 @@ namespace DVLFormat
 
             outBuffer[0] = header.ID;
             outBuffer[1] = header.DataSource;
-            CopyUnsignedValueToBuffer(PD4_LENGTH, ref outBuffer, (int)2, 2);
-            CopySignedValueToBuffer(0x8000, ref outBuffer, (int)5, 2);
-            CopySignedValueToBuffer(0x8000, ref outBuffer, (int)7, 2);
-            CopySignedValueToBuffer(0x8000, ref outBuffer, (int)9, 2);
-            CopySignedValueToBuffer(0x8000, ref outBuffer, (int)11, 2);
+            CopyUnsignedValueToBuffer(PD4_LENGTH, ref outBuffer, 2, 2);
+            CopySignedValueToBuffer(0x8000, ref outBuffer, 5, 2);
+            CopySignedValueToBuffer(0x8000, ref outBuffer, 7, 2);
+            CopySignedValueToBuffer(0x8000, ref outBuffer, 9, 2);
+            CopySignedValueToBuffer(0x8000, ref outBuffer, 11, 2);
             outBuffer[21] = 0xFF;
             outBuffer[34] = 0x1F;
             for (int headerCount = 0; headerCount<header.NDataTypes; headerCount++)
             {
                 ushort dataTypeID = Convert.ToUInt16(inBuffer.ToExtUInt64(inBuffer, 2, header.Offset[headerCount]));
                 
-                int arrayLength = (((headerCount+1) < header.NDataTypes)?(int)header.Offset[headerCount+1]:inBuffer.Length) - (int)header.Offset[headerCount];
+                int arrayLength = (((headerCount+1) < header.NDataTypes)?header.Offset[headerCount+1]:inBuffer.Length) - header.Offset[headerCount];
                 byte[] arrayBuffer=new byte[arrayLength];
 
                 Array.Copy(inBuffer,header.Offset[headerCount], arrayBuffer, 0, arrayLength);
@@ -88,19 +88,19 @@ namespace DVLFormat
 
                         /*Rx*/
                         CopyUnsignedValueToBuffer(
-                            (ulong)(bottomTrack.RangeMSB_B1 == 0 ? (ulong)(bottomTrack.RangeX + (bottomTrack.RangeMSB_B1 << 16)) : 0),
+                            bottomTrack.RangeMSB_B1 == 0 ? (ulong)(bottomTrack.RangeX + (bottomTrack.RangeMSB_B1 << 16)) : 0,
                             ref outBuffer, 13, 2);
                         /*Ry*/
                         CopyUnsignedValueToBuffer(
-                            (ulong)(bottomTrack.RangeMSB_B2 == 0 ? (ulong)(bottomTrack.RangeY + (bottomTrack.RangeMSB_B2 << 16)) : 0),
+                            bottomTrack.RangeMSB_B2 == 0 ? (ulong)(bottomTrack.RangeY + (bottomTrack.RangeMSB_B2 << 16)) : 0,
                             ref outBuffer, 15, 2);
                         /*Rz*/
                         CopyUnsignedValueToBuffer(
-                            (ulong)(bottomTrack.RangeMSB_B3 == 0 ? (ulong)(bottomTrack.RangeZ + (bottomTrack.RangeMSB_B3 << 16)) : 0),
+                            bottomTrack.RangeMSB_B3 == 0 ? (ulong)(bottomTrack.RangeZ + (bottomTrack.RangeMSB_B3 << 16)) : 0,
                             ref outBuffer, 17, 2);
                         /*Re*/
                         CopyUnsignedValueToBuffer(
-                            (ulong)(bottomTrack.RangeMSB_B4 == 0 ? (ulong)(bottomTrack.RangeE + (bottomTrack.RangeMSB_B4 << 16)) : 0),
+                            bottomTrack.RangeMSB_B4 == 0 ? (ulong)(bottomTrack.RangeE + (bottomTrack.RangeMSB_B4 << 16)) : 0,
                             ref outBuffer, 19, 2);
 
                         outBuffer[21] = (Convert.ToByte(((bottomTrack.Amplitude_B4 < bottomTrack.AmplitudeMin ? 1 : 0) << 7) |
@@ -193,7 +193,7 @@ namespace DVLFormat
             outBuffer.Add(inBuffer[16]);
             outBuffer.Add(inBuffer[17]);
 
-            byte numAnc = Convert.ToByte((byte)(inBuffer[15] & 0xf0) >> 4);
+            byte numAnc = Convert.ToByte((inBuffer[15] & 0xf0) >> 4);
 
             for (int i = 0; i < numAnc; i++)
             {
@@ -201,13 +201,13 @@ namespace DVLFormat
                 outBuffer.Add(inBuffer[19 + (i * 9)]);
                 if ((inBuffer[20 + (i * 9)] & 0x08) == 0x08)
                 {
-                    outBuffer.Add(Convert.ToByte((byte)(inBuffer[20 + (i * 9)] & 0x0F) | 0xF0));
+                    outBuffer.Add(Convert.ToByte((inBuffer[20 + (i * 9)] & 0x0F) | 0xF0));
                 }
                 else
                 {
-                    outBuffer.Add(Convert.ToByte((byte)(inBuffer[20 + (i * 9)] & 0x0F)));
+                    outBuffer.Add(Convert.ToByte(inBuffer[20 + (i * 9)] & 0x0F));
                 }
-                outBuffer.Add(Convert.ToByte((byte)(inBuffer[20 + (i * 9)] & 0xF0) >> 4));
+                outBuffer.Add(Convert.ToByte((inBuffer[20 + (i * 9)] & 0xF0) >> 4));
                 outBuffer.Add(inBuffer[21 + (i * 9)]);
                 outBuffer.Add(inBuffer[22 + (i * 9)]);
                 outBuffer.Add(inBuffer[23 + (i * 9)]);
