@@ -173,9 +173,9 @@ namespace DVLFormat
                 throw new ArgumentException("Buffer is too short for " + typeof(T).Name, nameof(bytes));
             }
             var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            var stuff = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+            var structure = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
             handle.Free();
-            return stuff;
+            return structure;
         }
 
         public static byte[] ParseASONDV(byte[] inBuffer)
